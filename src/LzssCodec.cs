@@ -102,8 +102,8 @@ namespace SRWF_BinaryLZSS
 
         /// <summary>
         /// Compresses into the same stream format as decompressPS/SS. The input must be at least 1
-        /// byte long, or the bhd array size becomes negative. The final byte of the input is never
-        /// emitted, because the loops run over bhd, which is one shorter.
+        /// byte long, or the bhd array size becomes negative. The loops run over bhd, which is one
+        /// shorter, so a final byte that no match covers is emitted as a literal after them.
         /// </summary>
         public List<byte> comp2(byte[] bytes)
         {
@@ -174,7 +174,9 @@ namespace SRWF_BinaryLZSS
             // 3-byte long form.
             int mInte = 1;
             this.buffer = -1;
-            for (int i = 0; i < bhd.Length; i++)
+            // The first input position not yet emitted once the loop below ends.
+            int uncovered = 0;
+            for (int i = 0; i < bhd.Length; uncovered = ++i)
             {
                 this.buffercheck2(reslut);
                 if (bhd[i].matchlength <= 0 || (bhd[i].matchaddress < -0x100 && bhd[i].matchlength < 1))
@@ -376,6 +378,12 @@ namespace SRWF_BinaryLZSS
                         i += bhd[i].matchlength;
                     }
                 }
+            }
+            if (uncovered < bytes.Length)
+            {
+                this.buffercheck2(reslut);
+                reslut.Add(bytes[uncovered]);
+                this.buffer--;
             }
             this.buffercheck2(reslut);
             reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
