@@ -101,14 +101,14 @@ namespace SRWF_BinaryLZSS
         }
 
         /// <summary>
-        /// Compresses into the same stream format as decompressPS/SS. The input must be at least 1
-        /// byte long, or the bhd array size becomes negative. The loops run over bhd, which is one
-        /// shorter, so a final byte that no match covers is emitted as a literal after them.
+        /// Compresses into the same stream format as decompressPS/SS; an empty input gives only the
+        /// end marker. The loops run over bhd, which is one shorter, so a final byte that no match
+        /// covers is emitted as a literal after them.
         /// </summary>
         public List<byte> comp2(byte[] bytes)
         {
             this.index = 0;
-            binaryHash[] bhd = new binaryHash[bytes.Length - 1];
+            binaryHash[] bhd = new binaryHash[Math.Max(bytes.Length - 1, 0)];
             List<byte> reslut = new List<byte>();
             for (int i = 0; i + 1 < bytes.Length; i++)
             {

@@ -22,6 +22,7 @@ public class LzssCodecTests
         // Ends in a byte that no match covers.
         yield return new object[] { Encoding.ASCII.GetBytes("hello hello hello world") };
         yield return new object[] { new byte[] { 0x41 } };
+        yield return new object[] { new byte[0] };
         // A run long enough for the long form with its extra length byte.
         yield return new object[] { Encoding.ASCII.GetBytes("ab" + new string('x', 40) + "cd") };
         // A repeat more than 256 bytes back: the long form with a far distance.
