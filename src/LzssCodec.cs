@@ -75,29 +75,29 @@ namespace SRWF_BinaryLZSS
         public List<byte> rawSave(byte[] bytes)
         {
             this.index = 0;
-            List<byte> reslut = new List<byte>();
+            List<byte> result = new List<byte>();
             this.buffer = -1;
             for (int i = 0; i < bytes.Length; i++)
             {
-                this.buffercheck2(reslut);
-                reslut.Add(bytes[i]);
+                this.buffercheck2(result);
+                result.Add(bytes[i]);
                 this.buffer--;
             }
-            this.buffercheck2(reslut);
-            reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
+            this.buffercheck2(result);
+            result[this.index] = this.OffBit(result[this.index], this.buffer);
             this.buffer--;
-            this.buffercheck2(reslut);
-            reslut[this.index] = this.OnBit(reslut[this.index], this.buffer);
+            this.buffercheck2(result);
+            result[this.index] = this.OnBit(result[this.index], this.buffer);
             this.buffer--;
             // The long-match pair 0x0000 and a zero length byte form the end marker. Bits 0,1
             // select the long match form, and a 0 length code means an extra byte follows.
-            reslut.AddRange(new byte[]
+            result.AddRange(new byte[]
 			{
 				0,
 				0,
 				0
 			});
-            return reslut;
+            return result;
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace SRWF_BinaryLZSS
         {
             this.index = 0;
             binaryHash[] bhd = new binaryHash[Math.Max(bytes.Length - 1, 0)];
-            List<byte> reslut = new List<byte>();
+            List<byte> result = new List<byte>();
             for (int i = 0; i + 1 < bytes.Length; i++)
             {
                 // Each hash is a pair of adjacent bytes, so matching compares two bytes at a time.
@@ -178,10 +178,10 @@ namespace SRWF_BinaryLZSS
             int uncovered = 0;
             for (int i = 0; i < bhd.Length; uncovered = ++i)
             {
-                this.buffercheck2(reslut);
+                this.buffercheck2(result);
                 if (bhd[i].matchlength <= 0 || (bhd[i].matchaddress < -0x100 && bhd[i].matchlength < 1))
                 {
-                    reslut.Add(bytes[i]);
+                    result.Add(bytes[i]);
                     this.buffer--;
                 }
                 else
@@ -301,47 +301,47 @@ namespace SRWF_BinaryLZSS
                     }
                     if (bhd[i].matchlength <= 0 || (this.over0xFF(bhd[i].matchlength) && bhd[i].matchlength < 1))
                     {
-                        reslut.Add(bytes[i]);
+                        result.Add(bytes[i]);
                         this.buffer--;
                     }
                     else
                     {
                         // Flag bit 0 starts a match; the next bit is 0 for the short form and 1
                         // for the long form.
-                        reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
+                        result[this.index] = this.OffBit(result[this.index], this.buffer);
                         this.buffer--;
-                        this.buffercheck2(reslut);
+                        this.buffercheck2(result);
                         // Short form: lengths 2..4 within 256 bytes, with (length-1) in two flag
                         // bits and a distance byte whose low 8 bits are the negative offset. For
                         // example, a distance of -3 becomes 0xFD.
                         if (bhd[i].matchlength <= 4 && bhd[i].matchaddress >= -0x100)
                         {
-                            reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
+                            result[this.index] = this.OffBit(result[this.index], this.buffer);
                             this.buffer--;
-                            this.buffercheck2(reslut);
+                            this.buffercheck2(result);
                             if (((bhd[i].matchlength - 1) & 2) == 2)
                             {
-                                reslut[this.index] = this.OnBit(reslut[this.index], this.buffer);
+                                result[this.index] = this.OnBit(result[this.index], this.buffer);
                                 this.buffer--;
                             }
                             else
                             {
-                                reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
+                                result[this.index] = this.OffBit(result[this.index], this.buffer);
                                 this.buffer--;
                             }
-                            this.buffercheck2(reslut);
+                            this.buffercheck2(result);
                             if (((bhd[i].matchlength - 1) & 1) == 1)
                             {
-                                reslut[this.index] = this.OnBit(reslut[this.index], this.buffer);
+                                result[this.index] = this.OnBit(result[this.index], this.buffer);
                                 this.buffer--;
                             }
                             else
                             {
-                                reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
+                                result[this.index] = this.OffBit(result[this.index], this.buffer);
                                 this.buffer--;
                             }
                             byte newrlet = (byte)(bhd[i].matchaddress & 255);
-                            reslut.Add(newrlet);
+                            result.Add(newrlet);
                         }
                         else
                         {
@@ -350,7 +350,7 @@ namespace SRWF_BinaryLZSS
                             // length 3 gives 0xFFFA. A longer match keeps 0 there and adds a
                             // length byte.
                             int jiggly = (bhd[i].matchaddress & 8191) << 3;
-                            reslut[this.index] = this.OnBit(reslut[this.index], this.buffer);
+                            result[this.index] = this.OnBit(result[this.index], this.buffer);
                             this.buffer--;
                             if (bhd[i].matchlength <= 8)
                             {
@@ -360,7 +360,7 @@ namespace SRWF_BinaryLZSS
 									(byte)(jiggly / 256),
 									(byte)(jiggly % 256)
 								};
-                                reslut.AddRange(newretLes);
+                                result.AddRange(newretLes);
                             }
                             else
                             {
@@ -369,10 +369,10 @@ namespace SRWF_BinaryLZSS
 									(byte)(jiggly / 256),
 									(byte)(jiggly % 256)
 								};
-                                reslut.AddRange(newretLes);
-                                reslut.Add((byte)bhd[i].matchlength);
+                                result.AddRange(newretLes);
+                                result.Add((byte)bhd[i].matchlength);
                             }
-                            this.buffercheck2(reslut);
+                            this.buffercheck2(result);
                         }
                         // Skips the matched bytes; the loop's own i++ covers the extra position.
                         i += bhd[i].matchlength;
@@ -381,23 +381,23 @@ namespace SRWF_BinaryLZSS
             }
             if (uncovered < bytes.Length)
             {
-                this.buffercheck2(reslut);
-                reslut.Add(bytes[uncovered]);
+                this.buffercheck2(result);
+                result.Add(bytes[uncovered]);
                 this.buffer--;
             }
-            this.buffercheck2(reslut);
-            reslut[this.index] = this.OffBit(reslut[this.index], this.buffer);
+            this.buffercheck2(result);
+            result[this.index] = this.OffBit(result[this.index], this.buffer);
             this.buffer--;
-            this.buffercheck2(reslut);
-            reslut[this.index] = this.OnBit(reslut[this.index], this.buffer);
+            this.buffercheck2(result);
+            result[this.index] = this.OnBit(result[this.index], this.buffer);
             this.buffer--;
-            reslut.AddRange(new byte[]
+            result.AddRange(new byte[]
 			{
 				0,
 				0,
 				0
 			});
-            return reslut;
+            return result;
         }
         private bool retAt(int a, int b)
         {
