@@ -340,8 +340,7 @@ namespace SRWF_BinaryLZSS
                                 result[this.index] = this.OffBit(result[this.index], this.buffer);
                                 this.buffer--;
                             }
-                            byte newrlet = (byte)(bhd[i].matchaddress & 255);
-                            result.Add(newrlet);
+                            result.Add((byte)(bhd[i].matchaddress & 255));
                         }
                         else
                         {
@@ -349,27 +348,17 @@ namespace SRWF_BinaryLZSS
                             // to 8 the low 3 bits hold length-1. For example, distance -1 with
                             // length 3 gives 0xFFFA. A longer match keeps 0 there and adds a
                             // length byte.
-                            int jiggly = (bhd[i].matchaddress & 8191) << 3;
+                            int pair = (bhd[i].matchaddress & 8191) << 3;
                             result[this.index] = this.OnBit(result[this.index], this.buffer);
                             this.buffer--;
                             if (bhd[i].matchlength <= 8)
                             {
-                                jiggly += bhd[i].matchlength - 1;
-                                byte[] newretLes = new byte[]
-								{
-									(byte)(jiggly / 256),
-									(byte)(jiggly % 256)
-								};
-                                result.AddRange(newretLes);
+                                pair += bhd[i].matchlength - 1;
+                                result.AddRange(new byte[] { (byte)(pair / 256), (byte)(pair % 256) });
                             }
                             else
                             {
-                                byte[] newretLes = new byte[]
-								{
-									(byte)(jiggly / 256),
-									(byte)(jiggly % 256)
-								};
-                                result.AddRange(newretLes);
+                                result.AddRange(new byte[] { (byte)(pair / 256), (byte)(pair % 256) });
                                 result.Add((byte)bhd[i].matchlength);
                             }
                             this.buffercheck2(result);
