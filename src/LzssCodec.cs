@@ -448,17 +448,17 @@ namespace SRWF_BinaryLZSS
             if (haveoffset)
             {
                 int offsetArea;
-                int offsett;
+                int blockStart;
                 do
                 {
                     offsetArea = offsIndex * 4;
                     // Offset table entries are read little-endian and taken relative to their own
                     // slot; each 4-byte entry at offsetArea gives a block start of value +
                     // offsetArea.
-                    offsett = (int)compBinary[offsetArea] + ((int)compBinary[offsetArea + 1] << 8) + ((int)compBinary[offsetArea + 2] << 16) + ((int)compBinary[offsetArea + 3] << 24) + offsetArea;
-                    if (!offsets.Contains(offsett))
+                    blockStart = (int)compBinary[offsetArea] + ((int)compBinary[offsetArea + 1] << 8) + ((int)compBinary[offsetArea + 2] << 16) + ((int)compBinary[offsetArea + 3] << 24) + offsetArea;
+                    if (!offsets.Contains(blockStart))
                     {
-                        offsets.Add(offsett);
+                        offsets.Add(blockStart);
                     }
                     offsIndex++;
                 }
@@ -606,15 +606,15 @@ namespace SRWF_BinaryLZSS
             if (haveoffset)
             {
                 int offsetArea;
-                int offsett;
+                int blockStart;
                 do
                 {
                     offsetArea = offsIndex * 4;
                     // Same offset table as decompressPS, but each entry is big-endian.
-                    offsett = ((int)compBinary[offsetArea] << 24) + ((int)compBinary[offsetArea + 1] << 16) + ((int)compBinary[offsetArea + 2] << 8) + (int)compBinary[offsetArea + 3] + offsetArea;
-                    if (!offsets.Contains(offsett))
+                    blockStart = ((int)compBinary[offsetArea] << 24) + ((int)compBinary[offsetArea + 1] << 16) + ((int)compBinary[offsetArea + 2] << 8) + (int)compBinary[offsetArea + 3] + offsetArea;
+                    if (!offsets.Contains(blockStart))
                     {
-                        offsets.Add(offsett);
+                        offsets.Add(blockStart);
                     }
                     offsIndex++;
                 }
@@ -747,14 +747,14 @@ namespace SRWF_BinaryLZSS
             if (haveoffset)
             {
                 int offsetArea;
-                int offsett;
+                int blockStart;
                 do
                 {
                     offsetArea = offsIndex * 4;
-                    offsett = ((int)compBinary[offsetArea] << 24) + ((int)compBinary[offsetArea + 1] << 16) + ((int)compBinary[offsetArea + 2] << 8) + (int)compBinary[offsetArea + 3] + offsetArea;
-                    if (!offsets.Contains(offsett))
+                    blockStart = ((int)compBinary[offsetArea] << 24) + ((int)compBinary[offsetArea + 1] << 16) + ((int)compBinary[offsetArea + 2] << 8) + (int)compBinary[offsetArea + 3] + offsetArea;
+                    if (!offsets.Contains(blockStart))
                     {
-                        offsets.Add(offsett);
+                        offsets.Add(blockStart);
                     }
                     offsIndex++;
                 }
