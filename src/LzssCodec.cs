@@ -16,9 +16,9 @@ namespace SRWF_BinaryLZSS
             private int hashcode;
             public int matchlength { get; set; }
             public int matchaddress { get; set; }
-            public binaryHash(int hashcodea)
+            public binaryHash(int hashcode)
             {
-                hashcode = hashcodea;
+                this.hashcode = hashcode;
             }
             public int gethash()
             {
