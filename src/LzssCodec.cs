@@ -172,7 +172,7 @@ namespace SRWF_BinaryLZSS
             // Lazy matching: if the next position gives a better match, the current byte is sent
             // as a literal instead. The thresholds weigh the 1-byte short form against the 2- or
             // 3-byte long form.
-            int mInte = 1;
+            int next = 1;
             this.buffer = -1;
             // The first input position not yet emitted once the loop below ends.
             int uncovered = 0;
@@ -188,16 +188,16 @@ namespace SRWF_BinaryLZSS
                 {
                     bool checks = false;
                     int remacher = bhd[i].matchlength;
-                    int mdiffer = bhd[i + mInte].matchlength;
+                    int mdiffer = bhd[i + next].matchlength;
                     bool before = this.over0xFF(bhd[i].matchaddress);
-                    bool differ = this.over0xFF(bhd[i + mInte].matchaddress);
-                    if (i + mInte < bhd.Length)
+                    bool differ = this.over0xFF(bhd[i + next].matchaddress);
+                    if (i + next < bhd.Length)
                     {
                         if (!before && !differ)
                         {
                             if (remacher < mdiffer)
                             {
-                                if ((remacher >= 5 || mdiffer <= 8 || mdiffer - remacher >= 9) && (mdiffer <= 4 || mdiffer - remacher >= 5) && bhd[i + remacher + mInte].matchlength < mdiffer)
+                                if ((remacher >= 5 || mdiffer <= 8 || mdiffer - remacher >= 9) && (mdiffer <= 4 || mdiffer - remacher >= 5) && bhd[i + remacher + next].matchlength < mdiffer)
                                 {
                                     checks = true;
                                 }
@@ -223,7 +223,7 @@ namespace SRWF_BinaryLZSS
                                             }
                                             else
                                             {
-                                                if (bhd[i + remacher + mInte].matchlength == 0)
+                                                if (bhd[i + remacher + next].matchlength == 0)
                                                 {
                                                     checks = true;
                                                 }
@@ -253,7 +253,7 @@ namespace SRWF_BinaryLZSS
                                         {
                                             if (remacher < 5)
                                             {
-                                                if (mdiffer <= 8 && (mdiffer <= 4 || bhd[i + mInte].matchaddress == bhd[i + remacher + mInte].matchaddress))
+                                                if (mdiffer <= 8 && (mdiffer <= 4 || bhd[i + next].matchaddress == bhd[i + remacher + next].matchaddress))
                                                 {
                                                     if (mdiffer < 5)
                                                     {
@@ -270,7 +270,7 @@ namespace SRWF_BinaryLZSS
                                             }
                                             else
                                             {
-                                                if (remacher > 4 && bhd[i + mInte].matchaddress == bhd[i + remacher + mInte].matchaddress)
+                                                if (remacher > 4 && bhd[i + next].matchaddress == bhd[i + remacher + next].matchaddress)
                                                 {
                                                     checks = true;
                                                 }
